@@ -18,6 +18,7 @@ namespace KNmRacioBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRacioWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmRacioWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRacioWCF/AS_GetParams", ReplyAction="http://kactus/IKNmRacioWCF/AS_GetParamsResponse")]
