@@ -240,7 +240,7 @@ namespace AppServer
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            MessageFault messageFault = new FaultException(error.Message).CreateMessageFault();
+            MessageFault messageFault = MessageFault.CreateFault(new FaultCode("Receiver", "http://www.w3.org/2003/05/soap-envelope"), error.Message);
             fault = Message.CreateMessage(version, messageFault, "http://www.w3.org/2005/08/addressing/soap/fault");
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
