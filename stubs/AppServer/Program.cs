@@ -18,11 +18,20 @@ using Mono.Data.Sqlite;
 namespace AppServer
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-    public class KNmRacioService : IKNmRacioWCF
+    public class KNmRacioService : IKNmRacioWCF, IDisposable
     {
         static readonly SqliteConnection db = Open();
         string user;
         string company;
+
+        /// <summary>
+        /// Runs once Mono has dropped the session's channel. Until then Mono ignores a new
+        /// connection from the same client port, so callers can wait for this line.
+        /// </summary>
+        public void Dispose()
+        {
+            Console.WriteLine("fin de sesion");
+        }
 
         static SqliteConnection Open()
         {

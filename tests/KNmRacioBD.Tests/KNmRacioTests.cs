@@ -18,7 +18,7 @@ namespace KNmRacioBD.Tests
 
         void IDisposable.Dispose()
         {
-            racio.Dispose();
+            server.Logout(racio);
         }
 
         private void Sql(params object[] data)

@@ -19,6 +19,7 @@ namespace KNmRacioBD.Tests
         public readonly int Port;
         private readonly List<string> lines = new List<string>();
         private Process process;
+        private int logins;
 
         public StandIn()
         {
@@ -39,6 +40,7 @@ namespace KNmRacioBD.Tests
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
             lock (lines) lines.Clear();
+            logins = 0;
             process = Process.Start(info);
             Process started = process;
             new Thread(() =>
@@ -50,13 +52,13 @@ namespace KNmRacioBD.Tests
             WaitFor("listening on net.tcp://127.0.0.1:" + Port + "/IKNmRacioWCF");
         }
 
-        /// <summary>Waits until the stand-in has printed the line.</summary>
-        public void WaitFor(string line)
+        /// <summary>Waits until the stand-in has printed the line, times times.</summary>
+        public void WaitFor(string line, int times = 1)
         {
             for (int i = 0; i < 300; i++)
             {
                 lock (lines)
-                    if (lines.Contains(line))
+                    if (lines.Count(l => l == line) >= times)
                         return;
                 Thread.Sleep(100);
             }
@@ -77,7 +79,18 @@ namespace KNmRacioBD.Tests
             object dataOut;
             string error;
             racio.ProgramLogin(new object[] { "admin", "clave" }, out dataOut, out error);
+            logins++;
             return racio;
+        }
+
+        /// <summary>
+        /// Disposes a session from Login and waits until the stand-in has ended it, so that the
+        /// next session's connection is not ignored.
+        /// </summary>
+        public void Logout(KNmRacio racio)
+        {
+            racio.Dispose();
+            WaitFor("fin de sesion", logins);
         }
 
         public void Dispose()
