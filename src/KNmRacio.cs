@@ -561,6 +561,9 @@ namespace KNmRacioBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            // A reconnect comes here with the failed channel, which must be released.
+            if (this.com != null)
+                ((IClientChannel)this.com).Abort();
             ServiceWrapper<IKNmRacioWCF> wrapper = new ServiceWrapper<IKNmRacioWCF>(valueA, valueB);
             this.com = wrapper.Channel;
         }

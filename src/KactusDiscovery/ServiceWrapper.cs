@@ -16,6 +16,8 @@ namespace KactusDiscovery
             EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, address);
             this.Channel = factory.CreateChannel();
+            // The factory serves this one channel, so it goes when the channel closes or aborts.
+            ((ICommunicationObject)this.Channel).Closed += (sender, e) => factory.Abort();
         }
     }
 }
