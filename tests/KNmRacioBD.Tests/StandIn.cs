@@ -52,7 +52,7 @@ namespace KNmRacioBD.Tests
             WaitFor("listening on net.tcp://127.0.0.1:" + Port + "/IKNmRacioWCF");
         }
 
-        /// <summary>Waits until the stand-in has printed the line, times times.</summary>
+        /// <summary>Waits until the stand-in has printed the line at least the given number of times.</summary>
         public void WaitFor(string line, int times = 1)
         {
             for (int i = 0; i < 300; i++)
