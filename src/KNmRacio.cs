@@ -22,8 +22,8 @@ namespace KNmRacioBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Error text used for timeouts, and for communication failures in calls that do not
         /// reconnect.
@@ -41,7 +41,7 @@ namespace KNmRacioBD
         {
             // A new channel has no session, so the login is replayed with the data ProgramLogin
             // saved.
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             // Only a result of 1 throws. ProgramLogin returns 0 when its own call fails on
             // communication or timeout, so that case passes through and the caller's retry runs on
             // the new channel.
@@ -555,12 +555,13 @@ namespace KNmRacioBD
 
         /// <summary>
         /// Must run before any other call, since until then com is null and every call ends in a
-        /// COMException. The values are kept so InicializaServer can build a fresh channel.
+        /// COMException. valueA is the server's host and valueB its port; they are kept so
+        /// InicializaServer can build a fresh channel.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = valueA;
+            this.g_port = valueB;
             // A reconnect comes here with the failed channel, which must be released.
             if (this.com != null)
                 ((IClientChannel)this.com).Abort();
