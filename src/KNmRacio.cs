@@ -56,20 +56,18 @@ namespace KNmRacioBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obj2;
-
             // FaultException derives from CommunicationException, so its catch must stay first;
             // otherwise service faults would trigger a reconnect and retry.
             try
             {
-                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // Null is mapped to DBNull.Value so the COM caller receives a Null variant rather
                 // than Empty.
-                if (obj2 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -80,22 +78,22 @@ namespace KNmRacioBD
                 // The retry runs inside the catch block, so if it fails, its exception leaves
                 // unwrapped instead of passing through the clauses below.
                 InicializaServer();
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj3 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj3;
+                return result;
             }
             catch (TimeoutException te)
             {
                 InicializaServer();
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj3 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj3;
+                return result;
             }
             catch (Exception e)
             {
@@ -118,23 +116,22 @@ namespace KNmRacioBD
             {
                 Params = "";
             }
-            object[] destinationArray;
+            object[] arrParams;
             if ((Params is object[]) && !(Params is DBNull))
             {
-                destinationArray = (object[])Params;
+                arrParams = (object[])Params;
             }
             else
             {
-                destinationArray = new object[1];
-                destinationArray[0] = Params;
+                arrParams = new object[] { Params };
             }
             try
             {
-                object obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref destinationArray, ref OwnerData);
-                // Anything the service returned through destinationArray is not copied back;
-                // Params is reset instead.
+                object records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                // Anything the service returned through arrParams is not copied back; Params is
+                // reset instead.
                 Params = "";
-                return obj2;
+                return records;
             }
             catch (FaultException ex)
             {
@@ -143,16 +140,16 @@ namespace KNmRacioBD
             catch (CommunicationException ce)
             {
                 InicializaServer();
-                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref destinationArray, ref OwnerData);
+                object records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
-                return obj3;
+                return records;
             }
             catch (TimeoutException te)
             {
                 InicializaServer();
-                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref destinationArray, ref OwnerData);
+                object records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
-                return obj3;
+                return records;
             }
             catch (Exception e)
             {
@@ -162,21 +159,20 @@ namespace KNmRacioBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] Data2;
+            object[] arrData;
             // Data must be DBNull or an object array. The cast is outside the try, so any other
             // value raises InvalidCastException without COMException wrapping.
             if (!(Data is DBNull))
             {
-                Data2 = (object[])Data;
+                arrData = (object[])Data;
             }
             else
             {
-                Data2 = new object[1];
-                Data2[0] = "";
+                arrData = new object[] { "" };
             }
             try
             {
-                return this.com.AS_DataRequest(ProviderName, Data2);
+                return this.com.AS_DataRequest(ProviderName, arrData);
             }
             catch (FaultException ex)
             {
@@ -185,7 +181,7 @@ namespace KNmRacioBD
             catch (CommunicationException ce)
             {
                 InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, Data2);
+                return this.com.AS_DataRequest(ProviderName, arrData);
             }
             catch (TimeoutException te)
             {
@@ -346,20 +342,19 @@ namespace KNmRacioBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] destinationArray;
+            object[] arrData;
             if (pDataIN is DBNull)
             {
-                destinationArray = new object[1];
-                destinationArray[0] = "";
+                arrData = new object[] { "" };
             }
             else
             {
-                destinationArray = (object[])pDataIN;
+                arrData = (object[])pDataIN;
             }
             try
             {
                 object[] dataInOut = new object[] { };
-                int valor = this.com.Generic(destinationArray, out dataInOut);
+                int valor = this.com.Generic(arrData, out dataInOut);
                 pDataOUT = dataInOut;
                 return valor;
             }
