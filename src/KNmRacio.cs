@@ -117,7 +117,7 @@ namespace KNmRacioBD
                 Params = "";
             }
             object[] arrParams;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
