@@ -460,8 +460,7 @@ namespace KNmRacioBD
             try
             {
                 object[] pRecords = (object[])pDataIN;
-                int iRecords = this.com.GenerarRMT(pRecords);
-                return iRecords;
+                return this.com.GenerarRMT(pRecords);
             }
             catch (FaultException ex)
             {
